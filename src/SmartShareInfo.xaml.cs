@@ -120,6 +120,7 @@ namespace SmartShareTray
                 key = hkcuRegUser.OpenSubKey(subKeyName, false);
 
                 Object obj = key.GetValue("Version", null);
+                key.Close();
                 if (obj != null)
                 {
                     strRet = obj.ToString();
