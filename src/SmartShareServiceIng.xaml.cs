@@ -139,7 +139,9 @@ namespace SmartShareTray
                         {
                             // Processes in other sessions with the same name belong to other
                             // logged-on users and are skipped.
-                            if (p.SessionId == Process.GetCurrentProcess().SessionId)
+                            using (p)
+                            using (Process current = Process.GetCurrentProcess())
+                            if (p.SessionId == current.SessionId)
                             {
                                 try
                                 {
@@ -164,7 +166,9 @@ namespace SmartShareTray
                     {
                         foreach (Process p in Process.GetProcessesByName("SmartShareDMR"))
                         {
-                            if (p.SessionId == Process.GetCurrentProcess().SessionId)
+                            using (p)
+                            using (Process current = Process.GetCurrentProcess())
+                            if (p.SessionId == current.SessionId)
                             {
                                 try
                                 {
@@ -261,7 +265,9 @@ namespace SmartShareTray
                     {
                         foreach (Process p in Process.GetProcessesByName("SmartShareDMR"))
                         {
-                            if (p.SessionId == Process.GetCurrentProcess().SessionId)
+                            using (p)
+                            using (Process current = Process.GetCurrentProcess())
+                            if (p.SessionId == current.SessionId)
                             {
                                 try
                                 {
@@ -285,7 +291,7 @@ namespace SmartShareTray
                     {
                         if (File.Exists(Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName + @"\DMS\SmartShareDMS.exe"))
                         {
-                            try { Process.Start(Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName + @"\DMS\SmartShareDMS.exe", "-autoservice"); }
+                            try { Process.Start(Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName + @"\DMS\SmartShareDMS.exe", "-autoservice")?.Dispose(); }
                             catch { }
                         }
                     }
