@@ -135,12 +135,12 @@ namespace SmartShareTray
                     IntPtr intPtrDMS = FindWindow(null, "SmartShareDMS_" + csInfo.UserName);
                     if (!intPtrDMS.Equals(IntPtr.Zero))
                     {
+                        using (Process current = Process.GetCurrentProcess())
                         foreach (Process p in Process.GetProcessesByName("SmartShareDMS"))
                         {
                             // Processes in other sessions with the same name belong to other
                             // logged-on users and are skipped.
                             using (p)
-                            using (Process current = Process.GetCurrentProcess())
                             if (p.SessionId == current.SessionId)
                             {
                                 try
@@ -164,10 +164,10 @@ namespace SmartShareTray
                     intPtrDMS = FindWindow("SmartShareDMR_" + csInfo.UserName, null);
                     if (!intPtrDMS.Equals(IntPtr.Zero))
                     {
+                        using (Process current = Process.GetCurrentProcess())
                         foreach (Process p in Process.GetProcessesByName("SmartShareDMR"))
                         {
                             using (p)
-                            using (Process current = Process.GetCurrentProcess())
                             if (p.SessionId == current.SessionId)
                             {
                                 try
@@ -263,10 +263,10 @@ namespace SmartShareTray
                     IntPtr intPtr = FindWindow("SmartShareDMR_" + csInfo.UserName, null);
                     if (!intPtr.Equals(IntPtr.Zero))
                     {
+                        using (Process current = Process.GetCurrentProcess())
                         foreach (Process p in Process.GetProcessesByName("SmartShareDMR"))
                         {
                             using (p)
-                            using (Process current = Process.GetCurrentProcess())
                             if (p.SessionId == current.SessionId)
                             {
                                 try
