@@ -173,11 +173,11 @@ namespace SmartShareTray
                 {
                     xmlDoc.Load(xmlPath);
 
-                    System.Xml.XmlNode hint = xmlDoc.DocumentElement;
-                    System.Xml.XmlNode hintNode = hint.SelectSingleNode(strNode);
-                    if (hintNode != null)
+                    System.Xml.XmlNode root = xmlDoc.DocumentElement;
+                    System.Xml.XmlNode node = root.SelectSingleNode(strNode);
+                    if (node != null)
                     {
-                        strRet = hintNode.InnerText;
+                        strRet = node.InnerText;
                     }
                 }
 

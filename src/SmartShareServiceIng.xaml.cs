@@ -40,7 +40,7 @@ namespace SmartShareTray
         /// </summary>
         int WindowIndex = 1;
 
-        int SpinnerRotateTransform = 0;
+        int SpinnerAngle = 0;
 
         [DllImport("psapi")]
         public static extern int EmptyWorkingSet(IntPtr handle);
@@ -132,8 +132,8 @@ namespace SmartShareTray
                 {
                     // The server is found by window title and the renderer by window class, both
                     // suffixed with the user name so another user's helpers are never touched.
-                    IntPtr intPtrDMS = FindWindow(null, "SmartShareDMS_" + csInfo.UserName);
-                    if (!intPtrDMS.Equals(IntPtr.Zero))
+                    IntPtr intPtr = FindWindow(null, "SmartShareDMS_" + csInfo.UserName);
+                    if (!intPtr.Equals(IntPtr.Zero))
                     {
                         using (Process current = Process.GetCurrentProcess())
                         foreach (Process p in Process.GetProcessesByName("SmartShareDMS"))
@@ -149,20 +149,20 @@ namespace SmartShareTray
                                 }
                                 catch
                                 {
-                                    if (!intPtrDMS.Equals(IntPtr.Zero))
+                                    if (!intPtr.Equals(IntPtr.Zero))
                                     {
                                         // When Kill throws, the window gets WM_CLOSE instead;
                                         // ABORTIFHUNG with a 500 ms limit keeps a hung helper from
                                         // freezing the UI thread.
-                                        SendMessageTimeout(intPtrDMS, WM_CLOSE, IntPtr.Zero, IntPtr.Zero, SendMessageTimeoutFlags.SMTO_ABORTIFHUNG, 500, out intPtrDMS);
+                                        SendMessageTimeout(intPtr, WM_CLOSE, IntPtr.Zero, IntPtr.Zero, SendMessageTimeoutFlags.SMTO_ABORTIFHUNG, 500, out intPtr);
                                     }
                                 }
                             }
                         }
                     }
 
-                    intPtrDMS = FindWindow("SmartShareDMR_" + csInfo.UserName, null);
-                    if (!intPtrDMS.Equals(IntPtr.Zero))
+                    intPtr = FindWindow("SmartShareDMR_" + csInfo.UserName, null);
+                    if (!intPtr.Equals(IntPtr.Zero))
                     {
                         using (Process current = Process.GetCurrentProcess())
                         foreach (Process p in Process.GetProcessesByName("SmartShareDMR"))
@@ -176,9 +176,9 @@ namespace SmartShareTray
                                 }
                                 catch
                                 {
-                                    if (!intPtrDMS.Equals(IntPtr.Zero))
+                                    if (!intPtr.Equals(IntPtr.Zero))
                                     {
-                                        SendMessageTimeout(intPtrDMS, WM_CLOSE, IntPtr.Zero, IntPtr.Zero, SendMessageTimeoutFlags.SMTO_ABORTIFHUNG, 500, out intPtrDMS);
+                                        SendMessageTimeout(intPtr, WM_CLOSE, IntPtr.Zero, IntPtr.Zero, SendMessageTimeoutFlags.SMTO_ABORTIFHUNG, 500, out intPtr);
                                     }
                                 }
                             }
@@ -206,11 +206,11 @@ namespace SmartShareTray
             loadingTimer.IsEnabled = false;
             // Kept in the range 0 to 330: after 330 it goes to 360 and is reset here, so the angle
             // never grows without bound.
-            if (SpinnerRotateTransform >= 360)
-                SpinnerRotateTransform = 0;
+            if (SpinnerAngle >= 360)
+                SpinnerAngle = 0;
 
-            loading.RenderTransform = new RotateTransform(SpinnerRotateTransform);
-            SpinnerRotateTransform = SpinnerRotateTransform + 30;
+            loading.RenderTransform = new RotateTransform(SpinnerAngle);
+            SpinnerAngle = SpinnerAngle + 30;
 
             loadingTimer.IsEnabled = true;
         }
@@ -254,11 +254,11 @@ namespace SmartShareTray
         /// start the server with -autoservice when none is found. 2 switches sharing off: server
         /// command 2 and renderer command 42.
         /// </summary>
-        private void ServiceStart(int mNumber)
+        private void ServiceStart(int index)
         {
             try
             {
-                if (mNumber == 1)
+                if (index == 1)
                 {
                     IntPtr intPtr = FindWindow("SmartShareDMR_" + csInfo.UserName, null);
                     if (!intPtr.Equals(IntPtr.Zero))
@@ -296,7 +296,7 @@ namespace SmartShareTray
                         }
                     }
                 }
-                else if (mNumber == 2)
+                else if (index == 2)
                 {
                     IntPtr intPtr = FindWindow(null, "SmartShareDMS_" + csInfo.UserName);
                     if (!intPtr.Equals(IntPtr.Zero))

@@ -181,10 +181,10 @@ namespace SmartShareTray
                 else if (WindowIndex == 1)
                 {
                     //트레이 켜주기..
-                    IntPtr intPtrDMS = FindWindow(null, "SmartShareTray_" + csInfo.UserName);
+                    IntPtr intPtr = FindWindow(null, "SmartShareTray_" + csInfo.UserName);
                     // The tray is restarted only when no tray window for this user is found, which
                     // avoids a second tray instance.
-                    if (intPtrDMS.Equals(IntPtr.Zero))
+                    if (intPtr.Equals(IntPtr.Zero))
                     {
                         Process.Start(Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName + @"\Update\SmartShareTray.exe", "start");
                     }
