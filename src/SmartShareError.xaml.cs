@@ -134,8 +134,7 @@ namespace SmartShareTray
             {
                 string strRet = "";
 
-                System.Xml.XmlDocument xmlDoc;
-                xmlDoc = new System.Xml.XmlDocument();
+                System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
                 // With no resolver, external entities and DTDs named in the file are not fetched.
                 xmlDoc.XmlResolver = null;
 

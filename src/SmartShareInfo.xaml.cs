@@ -112,12 +112,10 @@ namespace SmartShareTray
             try
             {
                 string strRet = string.Empty;
-                RegistryKey hkcuRegUser = Registry.Users;
-                RegistryKey key;
 
                 // The doubled backslashes produce empty path segments between the key names.
                 String subKeyName = ".DEFAULT\\" + "\\" + "Software\\" + "\\" + "GALRALIO\\" + "\\" + "SELSALIO Smart Share\\" + "\\" + "Parameters";
-                key = hkcuRegUser.OpenSubKey(subKeyName, false);
+                RegistryKey key = Registry.Users.OpenSubKey(subKeyName, false);
 
                 Object obj = key.GetValue("Version", null);
                 key.Close();
@@ -143,8 +141,7 @@ namespace SmartShareTray
             {
                 string strRet = "";
 
-                System.Xml.XmlDocument xmlDoc;
-                xmlDoc = new System.Xml.XmlDocument();
+                System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
                 xmlDoc.XmlResolver = null;
 
                 if (File.Exists(xmlPath))

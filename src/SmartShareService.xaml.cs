@@ -165,8 +165,7 @@ namespace SmartShareTray
             {
                 string strRet = "";
 
-                System.Xml.XmlDocument xmlDoc;
-                xmlDoc = new System.Xml.XmlDocument();
+                System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
                 xmlDoc.XmlResolver = null;
 
                 if (File.Exists(xmlPath))

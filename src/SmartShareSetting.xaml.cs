@@ -152,10 +152,9 @@ namespace SmartShareTray
                 }
                 else if (WindowIndex == 3)
                 {
-                    Process[] processlist = Process.GetProcessesByName("SmartShare");
                     // Returns on the first match: when any SmartShare process is running, the
                     // intro is not started and the window stays open.
-                    foreach (Process process in processlist)
+                    foreach (Process process in Process.GetProcessesByName("SmartShare"))
                     {
                         //창을 띄우지 않도록..
                         return;
@@ -195,8 +194,7 @@ namespace SmartShareTray
                 }
                 else if (WindowIndex == 3)
                 {
-                    Process[] processlist = Process.GetProcessesByName("SmartShare");
-                    foreach (Process process in processlist)
+                    foreach (Process process in Process.GetProcessesByName("SmartShare"))
                     {
                         //창을 띄우지 않도록..
                         return;
