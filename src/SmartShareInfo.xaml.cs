@@ -113,8 +113,7 @@ namespace SmartShareTray
             {
                 string strRet = string.Empty;
 
-                // The doubled backslashes produce empty path segments between the key names.
-                String subKeyName = ".DEFAULT\\" + "\\" + "Software\\" + "\\" + "GALRALIO\\" + "\\" + "SELSALIO Smart Share\\" + "\\" + "Parameters";
+                String subKeyName = @".DEFAULT\Software\GALRALIO\SELSALIO Smart Share\Parameters";
                 RegistryKey key = Registry.Users.OpenSubKey(subKeyName, false);
 
                 Object obj = key.GetValue("Version", null);
